@@ -3,7 +3,6 @@ using System.Linq;
 using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using static AchievementsManager;
 
 //debug menu!
 public class DebugMenu : MonoBehaviour

@@ -80,3 +80,27 @@ public class UseData : ItemData
 	[Header("Use Data"), Space(-10)]
 	public string useType;
 }
+
+[System.Serializable]
+public class ItemDataPrintCost : ItemData
+{
+	[System.Serializable]
+	public struct Cost
+	{
+		public int id;
+		public int count;
+	}
+
+	[Header("Print Cost"), Space(-10)]
+	public System.Collections.Generic.List<Cost> costs;
+}
+
+[System.Serializable]
+public class ItemDataUIRenderInfo : ItemData
+{
+	[Header("UI Render Info"), Space(-10)]
+	public Vector3 offset;
+	public Vector3 localRot;
+}
+
+public enum SwingEasing { Linear, EaseInOut }

@@ -21,7 +21,7 @@ public class PControllerManager : NetworkBehaviour
         else if (me == this)
             me = null;
         // the animator must perform IK code on the client
-        ((Component)animator).GetComponent<NetworkObject>()?.GiveOwnership(Owner);
+        ((UnityEngine.Component)animator).GetComponent<NetworkObject>()?.GiveOwnership(Owner);
     }
 
     /// <summary>

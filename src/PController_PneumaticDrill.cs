@@ -1,5 +1,3 @@
-using Seat_;
-using SharedDefs;
 using FishNet.CodeGenerating;
 using FishNet.Object;
 using FishNet.Connection;
@@ -7,8 +5,6 @@ using FishNet.Object.Synchronizing;
 using UnityEngine.Audio;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using Item;
-using HandSync;
 
 public class PController_PneumaticDrill : PController
 {

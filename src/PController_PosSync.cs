@@ -3,7 +3,6 @@ using FishNet.Object;
 using FishNet.Connection;
 using FishNet.Object.Synchronizing;
 using UnityEngine;
-using NetTransform;
 
 public class PController_PosSync : PController
 {

@@ -3,7 +3,6 @@ using FishNet.Object;
 using FishNet.Connection;
 using FishNet.Object.Synchronizing;
 using UnityEngine;
-using HandSync;
 
 public class PController_SpawnAnim : PController
 {
