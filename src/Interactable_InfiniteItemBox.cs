@@ -42,8 +42,8 @@ public class Interactable_InfiniteItemBox : Interactable
 			return;
 		}
 		// Prefers the selected hotbar slot if it is in range and empty, otherwise the first open
-		// slot.
-		int? ix = (pc.SelectedHotbarSlot < pc.hotbar.container.Count && pc.SelectedItem == null) ? pc.SelectedHotbarSlot : null;
+		// slot. The selection counts the hand slot first, so hotbar slot i is selection i + 1.
+		int? ix = (pc.SelectedHotbarSlot >= 1 && pc.SelectedHotbarSlot <= pc.hotbar.container.Count && pc.SelectedItem == null) ? pc.SelectedHotbarSlot - 1 : null;
 		ix ??= pc.hotbar.container.FirstOpenSlot();
 		if(ix == null) {
 			Debug.LogWarning($"Not valid slot");

@@ -150,11 +150,14 @@ public class PController_PosSync : PController
     }
 
     /// <summary>
-    /// Clearing the recent contact makes a teleport drop the vehicle parent on the next frame.
+    /// Clearing the recent contact and the parent makes the next frame pick the vehicle parent
+    /// again and re-capture the offset from the new position, even when a trigger contact comes
+    /// before it.
     /// </summary>
     public void OnTeleport()
     {
         lastSubId = 0;
         lastSubTime = 0.0f;
+        ownerParentSubId = -1;
     }
 }
