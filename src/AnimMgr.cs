@@ -55,10 +55,11 @@ public class AnimMgr
             Debug.Log(dbgLogStr);
             dbgLogStr = $"frame={frame} lastFrame={lastFrame} simFrameF={simFrameF} t={t}\n";
         }
-        // Going backwards in time means the animation looped, so the flags are cleared.
+        // Going backwards in time means the animation looped, so the flags are cleared: those of
+        // the steps from the previous frame on once IsInFrame has closed them out.
         if (frame < lastFrame)
         {
-            for (int fi = 0; fi < frameStarted.Count; fi++)
+            for (int fi = 0; fi < lastFrame; fi++)
             {
                 frameStarted[fi] = false;
                 frameEnded[fi] = false;
@@ -127,6 +128,11 @@ public class AnimMgr
                 frameEnded[fCount] = true;
                 end = true;
             }
+        }
+        if (frame < lastFrame && fCount >= lastFrame)
+        {
+            frameStarted[fCount] = false;
+            frameEnded[fCount] = false;
         }
         if (debugLog)
         {
