@@ -139,7 +139,8 @@ public class PControllerManager : NetworkBehaviour
     private void ExecuteEvent(int et)
     {
         // Controllers are sorted by ascending priority, so when several qualify, the highest
-        // priority one is assigned last and wins each role.
+        // priority one is assigned last and wins each role; a role none qualifies for stays empty.
+        activeMovementInputController = activeLookInputController = activePhysicsController = null;
         foreach (var c in controllers)
         {
             if (!c.ShouldRun()) continue;

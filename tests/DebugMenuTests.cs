@@ -53,9 +53,12 @@ public class DebugMenuTests : GameTest
         Engine.Tick(3);
         Assert.Equal(5, Inv.hotbar[0]?.id);
 
+        var head = player.GetComponent<PController_HideMyHead>().headRenderers[0];
+        Assert.False(head.enabled);
         GUI.Click("Never Hide Head");
         Engine.Tick(2);
         Assert.Equal("true", SettingsManager.Get<string>("debug_neverhidehead", "false"));
+        Assert.True(head.enabled);
 
         Assert.Contains("0: Sub", GUI.Shown);
         GUI.Click(">");

@@ -27,7 +27,8 @@ public class HealthTests : GameTest
 
         player.TeleportTo(Vector3.zero);
         Health.TakeHit(100);
-        Engine.Tick(2);
+        Assert.Equal(7, Health.hp.Value);
+        Engine.Tick(1);
         Assert.Equal(0, Health.hp.Value);
         Assert.Equal(Color.red.RGB(), scene.healthUI.img.color.RGB());
     }

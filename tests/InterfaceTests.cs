@@ -20,7 +20,7 @@ public class InterfaceTests : GameTest
     }
 
     [Fact]
-    public void NamePlateShowsTheNameWhenTheCameraIsElsewhere()
+    public void SeatTakesTheViewSoTheOwnNamePlateShows()
     {
         var plate = player.GetComponentInChildren<NamePlate>();
         Assert.False(plate.nameText.enabled);
@@ -29,6 +29,14 @@ public class InterfaceTests : GameTest
         Assert.True(plate.nameText.enabled);
         Assert.Equal(SessionInfo.MyName, plate.nameText.text);
         Assert.Equal(Steamworks.SteamFriends.GetPersonaName(), SessionInfo.MyName);
+        Assert.False(scene.hotbar.content.gameObject.activeSelf);
+        var seated = player.transform.position;
+        Hold("Move", new Vector2(0, 1), 30);
+        Assert.True(Vector3.Distance(seated, player.transform.position) < 0.01f);
+
+        Tap("Leave");
+        Assert.False(plate.nameText.enabled);
+        Assert.True(scene.hotbar.content.gameObject.activeSelf);
     }
 
     [Fact]

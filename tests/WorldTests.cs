@@ -152,6 +152,10 @@ public class WorldTests : GameTest
         var other = world.SpawnPlayer(null);
         var me = world.SpawnPlayer();
         Engine.Tick(120);
+        // Only the owner may ask for its body's changes: this client owns the other body not.
+        other.GetComponent<P_PlayerInvController>().SetSelectedHotbarSlot(3);
+        Engine.Tick(2);
+        Assert.Equal(0, other.GetComponent<P_PlayerInvController>().selectedHotbarSlot.Value);
         other.TeleportTo(new Vector3(0, 0.05f, 0));
         me.TeleportTo(new Vector3(0, 0.05f, -3));
         Engine.Tick(3);
