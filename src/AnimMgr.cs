@@ -55,8 +55,8 @@ public class AnimMgr
             Debug.Log(dbgLogStr);
             dbgLogStr = $"frame={frame} lastFrame={lastFrame} simFrameF={simFrameF} t={t}\n";
         }
-        // Going backwards in time means the animation looped, so the flags are cleared: those of
-        // the steps from the previous frame on once IsInFrame has closed them out.
+        // Going backwards in time means the animation looped, so the flags are cleared; those of
+        // the steps from the previous frame on are cleared by IsInFrame once it has closed them out.
         if (frame < lastFrame)
         {
             for (int fi = 0; fi < lastFrame; fi++)

@@ -48,7 +48,6 @@ namespace FishNet.Object
                 foreach (var b in Behaviours()) b.OnOwnershipClient(prev);
         }
 
-        public void RemoveOwnership() => GiveOwnership(NetworkConnection.Nobody);
         public void Despawn() => NetworkManager.Instance?.ServerManager.Despawn(this);
 
         /// <summary>The behaviours whose NetworkObject this is, in component order.</summary>

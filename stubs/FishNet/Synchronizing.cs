@@ -7,12 +7,10 @@ using System.Collections.Generic;
 namespace FishNet.Object.Synchronizing
 {
     public enum WritePermission { ServerOnly, ClientUnsynchronized }
-    public enum ReadPermission { Observers, OwnerOnly, ExcludeOwner }
 
     public struct SyncTypeSettings
     {
         public WritePermission WritePermissions;
-        public ReadPermission ReadPermissions;
     }
 
     public class SyncVar<T>
