@@ -311,7 +311,7 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get => parentT == null ? localPos : parentT.position + parentT.rotation * Vector3.Scale(parentT.lossyScale, localPos);
+            get => parentT == null ? localPos : parentT.TransformPoint(localPos);
             set
             {
                 if (parentT == null) { localPos = value; return; }
