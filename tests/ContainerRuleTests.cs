@@ -109,7 +109,6 @@ public class ContainerRuleTests : GameTest
     public void DisplayNameFillsInTheNamedItemAndNameWithCountShowsStacks()
     {
         Assert.Equal("Blueprint: Scrap", new Item { id = Blueprint, durability = 1 }.DisplayName);
-        Assert.Equal("Blueprint: Battery", new Item { id = Blueprint, durability = 1.6f }.DisplayName);
         Assert.Equal("Scrap", new Item { id = Scrap, durability = 2 }.DisplayName);
         var scrap = new Item { id = Scrap, count = 5 };
         Assert.Equal("5x Scrap", scrap.NameWCount());

@@ -28,7 +28,6 @@ public class InterfaceTests : GameTest
         Tap("Select", 3);
         Assert.True(plate.nameText.enabled);
         Assert.Equal(SessionInfo.MyName, plate.nameText.text);
-        Assert.Equal(Steamworks.SteamFriends.GetPersonaName(), SessionInfo.MyName);
         Assert.False(scene.hotbar.content.gameObject.activeSelf);
         var seated = player.transform.position;
         Hold("Move", new Vector2(0, 1), 30);

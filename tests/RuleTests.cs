@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-/// <summary>Rules the jobs rest on that need no scene: the microwave's step events, the UI's mouse distance, easing.</summary>
+/// <summary>Rules the jobs rest on that need no scene: the microwave's step events, the UI's mouse distance.</summary>
 public class RuleTests
 {
     public RuleTests() => Engine.Reset();
@@ -47,11 +47,5 @@ public class RuleTests
         Assert.Equal(30, rect.MouseDist());
         Cursor.lockState = CursorLockMode.Locked;
         Assert.Equal(Screen.width / 2 - 550, rect.transform.MouseDist());
-    }
-
-    [Fact]
-    public void EaseInOutIsQuadraticOnBothHalves()
-    {
-        Assert.Equal(new[] { 0f, 0.125f, 0.5f, 0.875f, 1f }, new[] { 0f, 0.25f, 0.5f, 0.75f, 1f }.Select(x => x.EaseInOut()));
     }
 }

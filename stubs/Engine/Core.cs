@@ -57,7 +57,7 @@ namespace UnityEngine
         }
     }
 
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere }
 
     public sealed class GameObject : Object
     {
@@ -88,8 +88,6 @@ namespace UnityEngine
             active = value;
             Engine.Refresh(this);
         }
-
-        public bool CompareTag(string t) => tag == t;
 
         internal Component Attach(Component c)
         {
@@ -198,8 +196,7 @@ namespace UnityEngine
             var go = new GameObject(type.ToString());
             go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
             go.AddComponent<MeshRenderer>().sharedMaterial = new Material { name = "Default-Material" };
-            if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
-            else go.AddComponent<BoxCollider>();
+            go.AddComponent<SphereCollider>();
             return go;
         }
     }

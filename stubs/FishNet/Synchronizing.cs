@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace FishNet.Object.Synchronizing
 {
-    public enum WritePermission { ServerOnly, ClientUnsynchronized }
+    public enum WritePermission { ServerOnly }
 
     public struct SyncTypeSettings
     {
@@ -37,9 +37,9 @@ namespace FishNet.Object.Synchronizing
         }
     }
 
-    public enum SyncListOperation { Add, Insert, Set, RemoveAt, Clear, Complete }
+    public enum SyncListOperation { Add, Set, RemoveAt }
 
-    public class SyncList<T> : IList<T>, IReadOnlyList<T>
+    public class SyncList<T> : IReadOnlyList<T>
     {
         public delegate void SyncListChanged(SyncListOperation op, int index, T oldItem, T newItem, bool asServer);
         public event SyncListChanged OnChange;
@@ -52,7 +52,6 @@ namespace FishNet.Object.Synchronizing
         }
 
         public int Count => items.Count;
-        public bool IsReadOnly => false;
 
         /// <summary>Setting an equal item reports nothing; Dirty resends one changed in place.</summary>
         public T this[int index]
@@ -73,31 +72,11 @@ namespace FishNet.Object.Synchronizing
             Changed(SyncListOperation.Add, items.Count - 1, default, item);
         }
 
-        public void Insert(int index, T item)
-        {
-            items.Insert(index, item);
-            Changed(SyncListOperation.Insert, index, default, item);
-        }
-
         public void RemoveAt(int index)
         {
             var old = items[index];
             items.RemoveAt(index);
             Changed(SyncListOperation.RemoveAt, index, old, default);
-        }
-
-        public bool Remove(T item)
-        {
-            int index = items.IndexOf(item);
-            if (index < 0) return false;
-            RemoveAt(index);
-            return true;
-        }
-
-        public void Clear()
-        {
-            items.Clear();
-            Changed(SyncListOperation.Clear, -1, default, default);
         }
 
         public void Dirty(int index) => Changed(SyncListOperation.Set, index, items[index], items[index]);
@@ -109,7 +88,6 @@ namespace FishNet.Object.Synchronizing
 
         public bool Contains(T item) => items.Contains(item);
         public int IndexOf(T item) => items.IndexOf(item);
-        public void CopyTo(T[] array, int arrayIndex) => items.CopyTo(array, arrayIndex);
         public List<T>.Enumerator GetEnumerator() => items.GetEnumerator();
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
