@@ -223,7 +223,8 @@ public class Scene
         var head = Child(p, "Head", new Vector3(0, EyeHeight, 0));
         var headPoint = Add<CameraPoint>(head);
         var headTrigger = Add<SphereCollider>(head, c => { c.isTrigger = true; c.radius = 0.2f; });
-        var eyeArea = Child(head, "EyeArea", new Vector3(0, 0, 0.1f));
+        // Across the front face of the body's trigger box, where a ping's dot stops.
+        var eyeArea = Child(p, "EyeArea", new Vector3(0, EyeHeight, 0.3f));
         eyeArea.transform.localScale = new Vector3(0.15f, 0.08f, 0.1f);
         var knees = Child(p, "Knees", new Vector3(0, 0.5f, 0));
         var model = Child(p, "Model");
@@ -315,6 +316,7 @@ public class Scene
         });
         Add<PController_SpawnAnim>(d, c => c.priority = 100);
         Add<PC_Drone_Movement>(d, c => { c.priority = 20; c.moveSpeed = 2; c.runSpeed = 4; });
+        Add<PController_Look>(d, c => c.priority = 15);
         Add<PController_PosSync>(d, c => c.priority = 10);
         Add<PC_Drone_Animation>(d, a => a.propeller = propeller.transform);
         return d;

@@ -89,6 +89,7 @@ public class HardpointGunBehavior : NetworkBehaviour
         if (!camControlPoint.IsCameraHere)
         {
             localRot = lookProxy.Value.transform.localEulerAngles.XY();
+            localRot.x -= localRot.x > 180f ? 360 : 0;
         }
         else
         {

@@ -38,6 +38,8 @@ public class PController_HeldItemRenderer : PController
             }
         }
         if (renderedGo == null) return;
+        // The hotbar marks the selected slot as in hand on its next Update.
+        if (IsOwner) HotbarUI.instance.selectedItemIsInHand = true;
 
         var hand = mgr.handSync.rightArmTransforms[2];
         var spot = renderedGo.GetComponentInChildren<HandSpot>();

@@ -8,8 +8,8 @@ using UnityEngine.InputSystem;
 public class PController_Look : PController
 {
     /// <summary>
-    /// Look input for one call, used while another controller has the look input (the drill
-    /// steers with it) or the cursor is free.
+    /// Mouse-delta-sized look input for one call, used while another controller has the look
+    /// input (the drill steers with it) or the cursor is free.
     /// </summary>
     public Vector2 overrideInput;
 
@@ -25,9 +25,9 @@ public class PController_Look : PController
 
     public override void Perform()
     {
-        var input = mgr.activeLookInputController == this && Cursor.lockState == CursorLockMode.Locked
-            ? lookAction.ReadValue<Vector2>() * EscapeMenuMouseSense.Sense
-            : overrideInput;
+        var input = (mgr.activeLookInputController == this && Cursor.lockState == CursorLockMode.Locked
+            ? lookAction.ReadValue<Vector2>()
+            : overrideInput) * EscapeMenuMouseSense.Sense;
         overrideInput = Vector2.zero;
 
         transform.rotation *= Quaternion.Euler(0, input.x, 0);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using UnityEngine;
@@ -21,6 +20,7 @@ public class SubBehaviour : NetworkBehaviour
     public readonly Tiler tiler = new Tiler();
 
     Vector3 lastPos;
+    static int nextId = 1;
 
     public class Tiler
     {
@@ -37,8 +37,8 @@ public class SubBehaviour : NetworkBehaviour
 
     public override void OnStartServer()
     {
-        // Ids are given from 1 up; 0 means no sub.
-        id.Value = idToSub.Keys.DefaultIfEmpty(0).Max() + 1;
+        // The server gives ids from 1 up with its own counter; 0 means no sub.
+        id.Value = nextId++;
         debug_label.Value = name;
         velSync.Value = Instantiate(Stuff.NetworkTransformProxyPrefab).GetComponent<NetworkObject>();
         Spawn(velSync.Value.gameObject);

@@ -17,7 +17,7 @@ public class DebugMenuTests : GameTest
         GUI.Click("Spot: TeleportSpot");
         Engine.Tick(5);
         Assert.True(Vector3.Distance(scene.teleportSpot.transform.position, player.transform.position) < 0.1f);
-        GUI.Click("Sub: 1 Sub");
+        GUI.Click($"Sub: {scene.sub.id.Value} Sub");
         Engine.Tick(5);
         Assert.True(Vector3.Distance(scene.sub.transform.position, player.transform.position) < 0.1f);
     }

@@ -37,6 +37,8 @@ public class InventoryTests : GameTest
         var name = scene.hotbar.selectionNameText;
         Tap("Hotbar2");
         Assert.Equal((1, "Battery"), (Inv.SelectedHotbarSlot, name.text));
+        Assert.True(Slot(1).handOverlay.enabled, "the selected slot's item is in the hand");
+        Assert.False(Slot(2).handOverlay.enabled);
         Hold("Zoom", new Vector2(0, 1), 1);
         Engine.Tick();
         Assert.Equal((2, "Scrap"), (Inv.SelectedHotbarSlot, name.text));

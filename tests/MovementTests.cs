@@ -1,3 +1,6 @@
+using System.Linq;
+using FishNet;
+using FishNet.Object;
 using UnityEngine;
 using Xunit;
 
@@ -66,5 +69,18 @@ public class MovementTests : GameTest
         Assert.Equal(scene.sub.id.Value, player.posSync.ParentSubId);
         Assert.True(Vector3.Distance(offset, player.transform.position - scene.sub.transform.position) < 0.02f);
         Assert.True(Vector3.Distance(start + new Vector3(3, 0, 1.2f), player.posSync.proxy.Value.WorldPos) < 0.02f);
+
+        // Subs spawned together get the server's next ids.
+        var pair = new GameObject("Subs");
+        pair.AddComponent<NetworkObject>();
+        var subs = new[] { "SubA", "SubB" }.Select(n =>
+        {
+            var go = new GameObject(n);
+            go.transform.SetParent(pair.transform);
+            go.AddComponent<NetworkObject>();
+            return go.AddComponent<SubBehaviour>();
+        }).ToArray();
+        InstanceFinder.ServerManager.Spawn(pair);
+        Assert.Equal(new[] { scene.sub.id.Value + 1, scene.sub.id.Value + 2 }, subs.Select(s => s.id.Value));
     }
 }

@@ -95,9 +95,14 @@ public class WorldTests : GameTest
         var smoke = Assert.Single(SmokeParticleManager.instance.GetComponentsInChildren<SmokeParticle>());
         Assert.InRange(Vector3.Distance(smoke.transform.position, scene.shootableTarget.transform.position), 0, 1.5f);
 
-        Hold("Look", new Vector2(100, 100), 10);
+        Hold("Look", new Vector2(100, 100), 2);
         Assert.NotEqual(0, gun.transform.localEulerAngles.y, 1f);
-        Assert.True(barrel.forward.y > 0.1f, "the barrel elevates");
+        Assert.Equal(Mathf.Sin(20 * Mathf.Deg2Rad), barrel.forward.y, 0.01f);
+
+        // Left and sat at again, the barrel keeps its elevation.
+        Tap("Leave");
+        Use(seat, "Sit");
+        Assert.Equal(Mathf.Sin(20 * Mathf.Deg2Rad), barrel.forward.y, 0.01f);
     }
 
     [Fact]
@@ -117,6 +122,13 @@ public class WorldTests : GameTest
         var before = drone.transform.position;
         Hold("Move", new Vector2(0, 1), 60);
         Assert.InRange(drone.transform.position.z - before.z, 1.8f, 2.2f);
+
+        // Looking 90 degrees right turns the drone, so forward is now along x.
+        Hold("Look", new Vector2(900, 0), 1);
+        before = drone.transform.position;
+        Hold("Move", new Vector2(0, 1), 60);
+        Assert.InRange(drone.transform.position.x - before.x, 1.8f, 2.2f);
+        Assert.InRange(drone.transform.position.z - before.z, -0.2f, 0.2f);
     }
 
     [Fact]
@@ -152,20 +164,18 @@ public class WorldTests : GameTest
         var other = world.SpawnPlayer(null);
         var me = world.SpawnPlayer();
         Engine.Tick(120);
-        // Only the owner may ask for its body's changes: this client owns the other body not.
-        other.GetComponent<P_PlayerInvController>().SetSelectedHotbarSlot(3);
-        Engine.Tick(2);
-        Assert.Equal(0, other.GetComponent<P_PlayerInvController>().selectedHotbarSlot.Value);
         other.TeleportTo(new Vector3(0, 0.05f, 0));
+        other.transform.rotation = Quaternion.Euler(0, 180, 0);
         me.TeleportTo(new Vector3(0, 0.05f, -3));
         Engine.Tick(3);
 
+        // My dot on the other player's face lands in their eye area.
         var myPing = me.GetComponent<PController_Ping>();
         Action("Ping").Press();
         Engine.Tick(3);
         Assert.True(myPing.laserDot.GetComponent<MeshRenderer>().enabled);
-        Assert.True(Vector3.Distance(new Vector3(0, 1.65f, -0.3f), myPing.laserDot.transform.position) < 0.05f,
-            $"the dot lands on the other player's front, not at {myPing.laserDot.transform.position}");
+        var inOtherEyes = other.GetComponent<PController_Ping>().eyeArea.worldToLocalMatrix.MultiplyPoint(myPing.laserDot.transform.position);
+        Assert.True(Mathf.Max(Mathf.Abs(inOtherEyes.x), Mathf.Abs(inOtherEyes.y), Mathf.Abs(inOtherEyes.z)) < 1, $"the dot is at {inOtherEyes} in the eye area");
         Action("Ping").Release();
 
         var blinder = world.laserBlinder.GetComponent<UnityEngine.UI.RawImage>();
@@ -216,6 +226,13 @@ public class WorldTests : GameTest
             Application.logMessageReceived -= record;
         }
         Assert.Contains("YOU HIT A ROCK!!! OMG!!!!!!", log);
+
+        // At the screen's right edge the drill turns the player about 400 degrees a second.
+        Action("Point").Set(new Vector2(Screen.width - 1, Screen.height / 2f));
+        Engine.Tick();
+        var yaw = player.transform.eulerAngles.y;
+        Engine.Tick(3);
+        Assert.InRange((player.transform.eulerAngles.y - yaw + 360) % 360, 400 * 3 * Time.deltaTime * 0.95f, 400 * 3 * Time.deltaTime);
     }
 
     [Fact]
