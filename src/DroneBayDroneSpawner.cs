@@ -38,12 +38,13 @@ public class DroneBayDroneSpawner : NetworkBehaviour
 
     void Update()
     {
-        if(!cameraPoint.IsCameraHere)
-            return;
-        InteractionDisplay.overrideActionText = "Control Drone";
-        if(actionClick.WasPressedThisFrame())
+        if(cameraPoint.IsCameraHere)
         {
-            RequestSpawn();
+            InteractionDisplay.overrideActionText = "Control Drone";
+            if(actionClick.WasPressedThisFrame())
+            {
+                RequestSpawn();
+            }
         }
 
         // playerBeingSpawned serialises spawns; the next request waits until the current handover

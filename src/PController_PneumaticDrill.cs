@@ -112,6 +112,7 @@ public class PController_PneumaticDrill : PController
         var drill = inv.UsableSelectedItem?.def?.Get<DrillData>();
         if (drill == null)
         {
+            whirringAudioSource.Stop();
             return;
         }
 

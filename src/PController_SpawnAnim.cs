@@ -11,7 +11,7 @@ public class PController_SpawnAnim : PController
     /// </summary>
     public override bool ShouldRun()
     {
-        return IsController && Owner == null;
+        return IsController && !Owner.IsValid;
     }
 
     public override bool ShouldControlPhysics()

@@ -225,7 +225,10 @@ public class SessionInfo : NetworkBehaviour
             // An address that does not parse as a number ends this frame's pass, so nothing is
             // removed this frame.
             if (!ulong.TryParse(mp.GetConnectionAddress(i.Value.ClientId), out ulong steamId))
+            {
+                connectionsToRemove.Clear();
                 return;
+            }
 
             string displayName = SteamFriends.GetFriendPersonaName(new CSteamID(steamId));
             playerInfos.Add(new PlayerInfo

@@ -184,15 +184,15 @@ public class SettingsManager : MonoBehaviour
                 float vol = Get<float>("volume_master", 0.5f);
                 // Converts linear volume to decibels. Example: 0.5 gives about -6 dB, and 1 gives
                 // 0 dB.
-                float volOut = vol < 0.0001f ? 0f : Mathf.Log10(Mathf.Clamp01(vol)) * 20;
+                float volOut = vol < 0.0001f ? -80f : Mathf.Log10(Mathf.Clamp01(vol)) * 20;
                 i.audioMixer.SetFloat("Volume_Master", volOut);
 
                 vol = Get<float>("volume_soundfx", 1f);
-                volOut = vol < 0.0001f ? 0f : Mathf.Log10(Mathf.Clamp01(vol)) * 20;
+                volOut = vol < 0.0001f ? -80f : Mathf.Log10(Mathf.Clamp01(vol)) * 20;
                 i.audioMixer.SetFloat("Volume_SoundFX", volOut);
 
                 vol = Get<float>("volume_music", 1f);
-                volOut = vol < 0.0001f ? 0f : Mathf.Log10(Mathf.Clamp01(vol)) * 20;
+                volOut = vol < 0.0001f ? -80f : Mathf.Log10(Mathf.Clamp01(vol)) * 20;
                 i.audioMixer.SetFloat("Volume_Music", volOut);
             }
         }

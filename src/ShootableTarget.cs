@@ -11,9 +11,9 @@ public class ShootableTarget : NetworkBehaviour
 {
     public readonly SyncVar<NetworkTransform> proxy = new SyncVar<NetworkTransform>();
     float spinStrength = 0;
-    public override void OnSpawnServer(FishNet.Connection.NetworkConnection connection)
+    public override void OnStartServer()
     {
-        base.OnSpawnServer(connection);
+        base.OnStartServer();
         GetComponent<Shootable>().onShot += OnShot;
         var prefab = Instantiate(Stuff.NetworkTransformProxyPrefab);
         Spawn(prefab);

@@ -13,6 +13,8 @@ public class SmokeParticleManager : MonoBehaviour
     public static SmokeParticle Create(Vector3 at, Vector3 normal)
     {
         SmokeParticle smoke;
+        // Particles destroyed with their manager, as when a scene unloads, leave the pool first.
+        pool.RemoveAll(p => p == null);
 
         // Reuses the most recently returned particle from the end of the list, so removal never
         // shifts other entries.

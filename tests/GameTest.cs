@@ -21,7 +21,6 @@ public abstract class GameTest
     {
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", saveDir);
         // What a fresh process would hold: the game keeps these across scene loads.
-        SmokeParticleManager.pool.Clear();
         DebugMenu.ShowDebugMenu = false;
         ContainerManager.debugLog = false;
         scene = Scene.Build();

@@ -24,11 +24,11 @@ public class SessionTests : GameTest
     {
         File.WriteAllLines(Path.Combine(saveDir, "settings.txt"), new[]
         {
-            "customization_shirt_color=#FF8000", "customization_hair_type=3", "mouse_sense=0.25",
+            "customization_shirt_color=#FF8000", "customization_hair_type=3", "mouse_sense=0.25", "volume_music=0",
             "# a comment", "=5", "9lives=1", "no equals sign", "customization_eye_color=#GG0000",
         });
         Scene.Build();
-        Engine.Tick();
+        Engine.Tick(2);
         Assert.Equal(0.5f, SettingsManager.Get<float>("volume_master", 0));
         Assert.Equal(new Color(1, 128 / 255f, 0), SettingsManager.Get<Color>("customization_shirt_color"));
         Assert.Equal(3, SettingsManager.Get<int>("customization_hair_type"));
@@ -36,6 +36,9 @@ public class SessionTests : GameTest
         Assert.Equal(new Color(0, 0, 0), SettingsManager.Get<Color>("customization_eye_color"));
         Assert.Equal(3f, SettingsManager.Get<float>("customization_hair_type", 0));
         Assert.Equal(-1, SettingsManager.Get("9lives", -1));
+        // A volume of 0 mutes its mixer group.
+        Assert.True(SettingsManager.instance.audioMixerGroups[0].audioMixer.GetFloat("Volume_Music", out var music));
+        Assert.Equal(-80f, music);
 
         SettingsManager.Set(" 7up", "no");
         SettingsManager.Set("Debug_FastSpawn", "true");

@@ -103,6 +103,11 @@ public class WorldTests : GameTest
         Tap("Leave");
         Use(seat, "Sit");
         Assert.Equal(Mathf.Sin(20 * Mathf.Deg2Rad), barrel.forward.y, 0.01f);
+
+        // The faded puff went back to the pool; in a scene loaded afresh, smoke still comes.
+        Engine.Tick(60 * 3);
+        Scene.Build();
+        Assert.True(SmokeParticleManager.Create(Vector3.zero, Vector3.up));
     }
 
     [Fact]
@@ -111,6 +116,8 @@ public class WorldTests : GameTest
         Use(scene.droneBaySeat, "Sit");
         Assert.Equal(scene.droneBay.transform.position, scene.camera.transform.position);
         Assert.Equal("Control Drone", Prompt);
+        // Asked for as the player stands up, the drone still comes once the view has left the bay.
+        Tap("Leave", 0);
         Tap("Select", 28);
         var drone = Assert.Single(PControllerManager.ALL_PLAYER_BODIES, b => b.GetComponent<PC_Drone_Movement>() != null);
         Assert.False(drone.Owner.IsValid);
@@ -118,7 +125,6 @@ public class WorldTests : GameTest
         Engine.Tick(40);
         Assert.Equal(player.Owner, drone.Owner);
 
-        Tap("Leave");
         var before = drone.transform.position;
         Hold("Move", new Vector2(0, 1), 60);
         Assert.InRange(drone.transform.position.z - before.z, 1.8f, 2.2f);
@@ -233,6 +239,12 @@ public class WorldTests : GameTest
         var yaw = player.transform.eulerAngles.y;
         Engine.Tick(3);
         Assert.InRange((player.transform.eulerAngles.y - yaw + 360) % 360, 400 * 3 * Time.deltaTime * 0.95f, 400 * 3 * Time.deltaTime);
+
+        // Put away, the drill stops whirring.
+        var whirring = player.handSync.rightArmTransforms[2].GetComponents<AudioSource>().Single(a => a.loop);
+        Assert.True(whirring.isPlaying);
+        Tap("Hotbar1");
+        Assert.False(whirring.isPlaying);
     }
 
     [Fact]
