@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
@@ -24,9 +25,8 @@ public class Clickable2 : MonoBehaviour
     void OnEnable()
     {
         bgInner = GetComponent<Image>();
-        // GetComponentInChildren also checks this object first, so bgOuter can be the same Image
-        // as bgInner.
-        bgOuter = GetComponentInChildren<Image>();
+        // The outer image is the first Image below this object, if there is one.
+        bgOuter = GetComponentsInChildren<Image>().FirstOrDefault(i => i != bgInner);
         actionClick = InputSystem.actions.FindAction("Select");
         colorDefault = bgInner.color;
     }

@@ -158,15 +158,14 @@ public class DebugMenu : MonoBehaviour
 
         if (itemToSpawn != null)
         {
-            // Spawns into the first open hotbar slot; FirstOpenSlot returns a nullable, and its
-            // Value is read with no check.
+            // Spawns into the first open hotbar slot, else wherever the full hotbar can take it.
             ContainerManager.instance.TryPerformAction(new ContainerManager.InvAction()
             {
                 sourceItem = itemToSpawn,
                 sourceContainerId = ContainerManager.SPECIALSOURCEID_SPAWN,
 
                 destContainerId = me.hotbar.container.id.Value,
-                destIndex = me.hotbar.container.FirstOpenSlot().Value,
+                destIndex = me.hotbar.container.FirstOpenSlot() ?? 0,
                 destExpectedItem = new Item() { id = ContainerManager.SPECIALDESTID_ANYOPEN },
             });
         }

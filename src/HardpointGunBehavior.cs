@@ -35,7 +35,7 @@ public class HardpointGunBehavior : NetworkBehaviour
         rst = GetComponentInParent<RenderedSubTile>();
         gunTransform = transform.Find("Barrel");
         audioSource = GetComponent<AudioSource>();
-        gameObject.AddComponent<AudioEffectsManager>();
+        if (GetComponent<AudioEffectsManager>() == null) gameObject.AddComponent<AudioEffectsManager>();
         originalLightStrength = pointLight.intensity;
     }
 
@@ -181,7 +181,7 @@ public class HardpointGunBehavior : NetworkBehaviour
         audioSource.Play();
         muzzleFlash.Play();
 
-        GameObject spawnedBulletPrefab = GameObject.Instantiate(bulletPrefab, camControlPoint.transform.position, camControlPoint.transform.rotation);
+        GameObject spawnedBulletPrefab = GameObject.Instantiate(bulletPrefab, pos, rot);
         var bulletBehavior = spawnedBulletPrefab.GetComponent<BulletBehavior>();
 
         bulletBehavior.momentum = worldMomentum;

@@ -33,7 +33,7 @@ public class HealthUI : MonoBehaviour
         {
             Health health = PController_HealthMgr.me.health;
 
-            float heaPer = (float)health.hp.Value / health.maxHp.Value;
+            float heaPer = health.maxHp.Value > 0 ? (float)health.hp.Value / health.maxHp.Value : 0;
             img.color = Color.Lerp(colorDead, colorMax, heaPer).WithA(a);
         }
     }

@@ -281,9 +281,9 @@ public class HotbarUI : MonoBehaviour
         int width = ((hotbarAmt + equipAmt - 1) * 64) + (hotbarAmt - 2) * 8 + 100;
         int xOffset = (Screen.width - width) / 2;
 
+        mouseDistance = 1000;
         if (handSlot != null && drag != null)
         {
-            mouseDistance = 1000;
             UpdateOneSlot(handSlot, 0, xOffset, drag[0]);
             xOffset += 72;
         }

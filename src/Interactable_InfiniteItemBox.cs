@@ -63,7 +63,7 @@ public class Interactable_InfiniteItemBox : Interactable
 
 	public override string ActionDisplayText(PController_Interactor.Mod mod) {
 		// Checks only for an open slot, while Interact can also use the selected empty slot.
-		if(P_PlayerInvController.me.hotbar.container.FirstOpenSlot() is not int) return "Hotbar Full";
+		if(P_PlayerInvController.me.hotbar?.container?.FirstOpenSlot() is not int) return "Hotbar Full";
 		if(def.maxStackSize <= 1) return "Pickup " + def.displayName;
 		int amt = def.maxStackSize;
 		if(mod == PController_Interactor.Mod.Ctl) amt = Mathf.Min(1, amt);

@@ -34,6 +34,7 @@ public class InvSlotUI : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
+        if (outlineStartingAlpha != null) return;
         outlineStartingAlpha = new List<float>();
         foreach (var o in outlines) outlineStartingAlpha.Add(o.color.a);
     }

@@ -319,6 +319,7 @@ public class PControllerManager : NetworkBehaviour
     void TeleportToRPC(NetworkConnection conn, Vector3 pos)
     {
         Debug.Log($"{nameof(TeleportToRPC)} pos={pos}");
+        posSync.OnTeleport();
         transform.position = pos;
         physicsProxy.enabled = false;
         physicsProxy.transform.position = pos;

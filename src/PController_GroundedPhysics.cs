@@ -44,7 +44,7 @@ public class PController_GroundedPhysics : PController
         runAction = InputSystem.actions.FindAction("Sprint");
         pController_Alt = GetComponent<PController_Alt>();
 
-        if(debugShowGroundDetectionSphere)
+        if(debugShowGroundDetectionSphere && dbgSphere == null)
         {
             dbgSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             dbgSphere.transform.parent = transform;

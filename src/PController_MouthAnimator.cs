@@ -151,9 +151,8 @@ public class PController_MouthAnimator : PController
             // writeback
             mouthProxy.Value.transform.position = headTransform.position;
             mouthProxy.Value.transform.rotation = Quaternion.identity;
-            // Sends the raw per-frame strength, not the smoothed one, as 0 to 60 degrees of X
-            // rotation.
-            mouthProxy.Value.transform.localEulerAngles = Vector3.right * newMouthStrength * 60f;
+            // Sends the smoothed strength as 0 to 60 degrees of X rotation.
+            mouthProxy.Value.transform.localEulerAngles = Vector3.right * smoothedMouthStrength * 60f;
             var hidden = !hideMyHead.NeverHide;
             // Only toggles the active state when visibility changes, not every frame.
             if (hidden != lastMouthHidden)

@@ -60,6 +60,7 @@ public class PController_PneumaticDrill : PController
         lookController = GetComponent<PController_Look>();
         heldItemRenderer = GetComponent<PController_HeldItemRenderer>();
 
+        if (whirringAudioSource != null) return;
         var drillArm = mgr.handSync.rightArmTransforms[2].gameObject;
         whirringAudioSource = drillArm.AddComponent<AudioSource>();
         whirringAudioSource.generator = whirringSound;
@@ -142,6 +143,7 @@ public class PController_PneumaticDrill : PController
         }
         // Pitch runs from 1 at no charge to maxPitch at full charge.
         whirringAudioSource.pitch = 1 + chargePct * (maxPitch - 1);
+        lastFrameChargePercent = chargePct;
         // After a release above half charge the bit snaps back at once, while the pitch above
         // still winds down.
         if (lastFrameChargePercent > 0.0f && ChargeStartTime < 0.0f && ChargeReleasePercentage > 0.5f)
@@ -150,8 +152,6 @@ public class PController_PneumaticDrill : PController
         }
         // The bit retracts up to maxTipDelta as the charge fills.
         drillTip.transform.localPosition = Vector3.up * Mathf.Lerp(0.0f, -maxTipDelta, chargePct);
-        
-        lastFrameChargePercent = chargePct;
 
         if (!IsOwner)
         {

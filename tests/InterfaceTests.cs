@@ -58,7 +58,7 @@ public class InterfaceTests : GameTest
         Engine.Tick(2);
         Tap("Select", 15);
         Assert.Equal("toggle", toggled);
-        Assert.True((Color.green * 0.8f).WithA(1) == scene.toggleButton.GetComponent<UnityEngine.UI.Image>().color);
+        Assert.True((Color.green * 0.8f).WithA(1) == scene.toggleButton.transform.Find("Edge").GetComponent<UnityEngine.UI.Image>().color);
         Action("AltCursor").Release();
         Engine.Tick(2);
         toggled = null;

@@ -203,7 +203,7 @@ public class WorldTests : GameTest
         var mouth = player.GetComponent<PController_MouthAnimator>().mouthProxy.Value.transform;
         Assert.Equal(0, mouth.localEulerAngles.x, 0.01f);
         Action("OpenMouth").Press();
-        Engine.Tick(2);
+        Engine.Tick(60);
         Assert.Equal(60, mouth.localEulerAngles.x, 0.01f);
     }
 
