@@ -107,11 +107,10 @@ public class Clickable : MonoBehaviour
             return;
         }
         
-        float uhT = hoverT;
-        contentTransform.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, 30 * uhT, rekt.sizeDelta.x);
+        contentTransform.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, 30 * hoverT, rekt.sizeDelta.x);
             
-        bgInner.color = Color.LerpUnclamped(primaryColorDefault, primaryColorHovered, uhT);
-        bgMid.color = Color.LerpUnclamped(secondaryColorDefault, secondaryColorHovered, uhT);
+        bgInner.color = Color.LerpUnclamped(primaryColorDefault, primaryColorHovered, hoverT);
+        bgMid.color = Color.LerpUnclamped(secondaryColorDefault, secondaryColorHovered, hoverT);
         
         if (hovered && selectAction.triggered)
         {

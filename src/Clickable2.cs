@@ -71,8 +71,7 @@ public class Clickable2 : MonoBehaviour
         else
         {
 
-            float uhT = hoverT;
-            bgInner.color = Color.LerpUnclamped(colorDefault, colorClicked, uhT * .5f);
+            bgInner.color = Color.LerpUnclamped(colorDefault, colorClicked, hoverT * .5f);
 
             if (hovered)
             {

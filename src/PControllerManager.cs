@@ -4,7 +4,6 @@ using FishNet.Object.Synchronizing;
 using FishNet.Connection;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using System.ComponentModel;
 using System.Linq;
 using System;
 
@@ -21,7 +20,7 @@ public class PControllerManager : NetworkBehaviour
         else if (me == this)
             me = null;
         // the animator must perform IK code on the client
-        ((UnityEngine.Component)animator).GetComponent<NetworkObject>()?.GiveOwnership(Owner);
+        animator.GetComponent<NetworkObject>()?.GiveOwnership(Owner);
     }
 
     /// <summary>
@@ -51,7 +50,6 @@ public class PControllerManager : NetworkBehaviour
     [HideInInspector]
     public PController_WaterPhysics waterPhysics;
     public SubBehaviour sub;
-    [EditorBrowsable(EditorBrowsableState.Advanced)]
     public GameObject physicsProxyPrefab;
     [HideInInspector]
     public CharacterController physicsProxy;

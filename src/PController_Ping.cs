@@ -162,8 +162,7 @@ public class PController_Ping : PController
             {
                 // Each remote pointer is checked against the local player's eyes; a hit both shows
                 // the glare and marks that player as lasered this frame.
-                var me_CheckEyeLaser = me?.CheckEyeLaser(laserDot.transform.position) ?? false;
-                glareRenderer.enabled = me_CheckEyeLaser;
+                glareRenderer.enabled = me?.CheckEyeLaser(laserDot.transform.position) ?? false;
             }
             else
             {

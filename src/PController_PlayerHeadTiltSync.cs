@@ -62,7 +62,7 @@ public class PController_PlayerHeadTiltSync : PController
             var xa = cameraHeadTransform.eulerAngles.x - (cameraHeadTransform.eulerAngles.x > 180f ? 360 : 0);
             // The head tilts by half the camera pitch, and its local yaw cancels the body's so it
             // stays aligned.
-            headTransform.localEulerAngles = new(xa * .5f * (invertXRot ? -1 : 1), -mgr.animator.transform.transform.localEulerAngles.y, 0f);
+            headTransform.localEulerAngles = new(xa * .5f * (invertXRot ? -1 : 1), -mgr.animator.transform.localEulerAngles.y, 0f);
             if (bodyProxy.Value)
             {
                 bodyProxy.Value.transform.position = mgr.animator.transform.position;

@@ -191,7 +191,7 @@ public class PController_PneumaticDrill : PController
         // the bottom edge, so the hand sits below the cursor.
         var ray = mgr.ScreenPointToRay(new Vector2(MouseFix.pos.x, Mathf.Max(0, MouseFix.pos.y * 0.5f - Screen.height * 0.2f)));
 
-        var numHits = Physics.RaycastNonAlloc(ray, raycastHits, 1.0f, (int)collisionMask, QueryTriggerInteraction.Collide);
+        var numHits = Physics.RaycastNonAlloc(ray, raycastHits, 1.0f, collisionMask, QueryTriggerInteraction.Collide);
 
         // Hits beyond 0.6m are ignored; the player's own physics proxy and head trigger are
         // skipped.
@@ -244,7 +244,7 @@ public class PController_PneumaticDrill : PController
                 var showToolRay = Camera.main.ScreenPointToRay(MouseFix.pos);
                 // The ray starts 0.5m ahead of the camera to skip the player's own geometry.
                 showToolRay.origin += showToolRay.direction * 0.5f;
-                var showToolHits = Physics.RaycastNonAlloc(showToolRay, raycastHits, drill.reach, (int)collisionMask, QueryTriggerInteraction.Collide);
+                var showToolHits = Physics.RaycastNonAlloc(showToolRay, raycastHits, drill.reach, collisionMask, QueryTriggerInteraction.Collide);
 
                 minDist = drill.reach;
                 for (int i = 0; i < showToolHits; ++i)

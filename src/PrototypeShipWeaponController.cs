@@ -25,6 +25,6 @@ public class PrototypeShipWeaponController : MonoBehaviour
 
         currentElevation = Mathf.Clamp(currentElevation - (lookDelta.y * Time.deltaTime * lookSensitivity), 90, 225); // clamp so it doesn't rotate too high or too low
 
-        gunTransform.transform.rotation = Quaternion.Euler(currentElevation, transform.localEulerAngles.y, 0); // apply the vertical rotation
+        gunTransform.rotation = Quaternion.Euler(currentElevation, transform.localEulerAngles.y, 0); // apply the vertical rotation
     }
 }

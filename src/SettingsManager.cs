@@ -92,16 +92,16 @@ public class SettingsManager : MonoBehaviour
         settings["volume_soundfx"] = 1f;
         settings["volume_music"] = 1f;
         settings["customization_beard_color"] = new Color(0.06f, 0.03f, 0.01f);
-        settings["customization_beard_type"] = (int)1;
+        settings["customization_beard_type"] = 1;
         settings["customization_eye_color"] = new Color(0f, 0f, 0f);
         settings["customization_glasses_color"] = new Color(0f, 0f, 0f);
-        settings["customization_glasses_type"] = (int)1;
+        settings["customization_glasses_type"] = 1;
         settings["customization_hair_color"] = new Color(0.31f, 0.2f, 0.016f);
-        settings["customization_hair_type"] = (int)1;
+        settings["customization_hair_type"] = 1;
         settings["customization_pants_color"] = new Color(0f, 0, 1f);
-        settings["customization_pants_type"] = (int)0;
+        settings["customization_pants_type"] = 0;
         settings["customization_shirt_color"] = new Color(1f, 0, 0);
-        settings["customization_shirt_type"] = (int)0;
+        settings["customization_shirt_type"] = 0;
         settings["customization_skin_color"] = new Color(1, 0.77f, 0.57f, 1f);
 
         // A missing or unreadable file leaves only the defaults.
@@ -140,9 +140,9 @@ public class SettingsManager : MonoBehaviour
                 {
                     // This is a color
                     val = new Color(
-                        (float)System.Convert.ToInt32(valString.Substring(1, 2), 16) / 255f,
-                        (float)System.Convert.ToInt32(valString.Substring(3, 2), 16) / 255f,
-                        (float)System.Convert.ToInt32(valString.Substring(5, 2), 16) / 255f);
+                        System.Convert.ToInt32(valString.Substring(1, 2), 16) / 255f,
+                        System.Convert.ToInt32(valString.Substring(3, 2), 16) / 255f,
+                        System.Convert.ToInt32(valString.Substring(5, 2), 16) / 255f);
                 }
                 else if (int.TryParse(valString, out int iVal))
                 {
