@@ -52,7 +52,7 @@ public class CrateBehavior : NetInteractable
 
     ContainerManager.InvAction GetAction()
     {
-        var (sourceCont, sourceIndex, cont) = PController_Alt.me.SelectedOrDraggedSourceInfo;
+        var (sourceContainerId, sourceIndex, cont) = PController_Alt.me.SelectedOrDraggedSourceInfo;
         var sourceItem = cont?[sourceIndex];
         var itemHere = containerSpawner.container?[0];
         
@@ -67,7 +67,7 @@ public class CrateBehavior : NetInteractable
                     sourceItem = sourceItem,
                     sourceAmt = Mathf.Min(sourceItem.count, canFitAmt),
                     sourceIndex = sourceIndex,
-                    sourceContainerId = sourceCont,
+                    sourceContainerId = sourceContainerId,
                     destContainerId = containerSpawner.containerId.Value,
                     destIndex = 0,
                     destExpectedItem = containerSpawner[0]
@@ -83,7 +83,7 @@ public class CrateBehavior : NetInteractable
                 sourceItem = itemHere,
                 sourceContainerId = containerSpawner.containerId.Value,
                 sourceIndex = 0,
-                destContainerId = sourceCont,
+                destContainerId = sourceContainerId,
                 destExpectedItem = new Item() { id = ContainerManager.SPECIALDESTID_ANYOPEN }
             };
             // Lets the item go elsewhere in the inventory when the selected container has no room.

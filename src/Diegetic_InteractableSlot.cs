@@ -16,7 +16,7 @@ public class Diegetic_InteractableSlot : NetInteractable
     ContainerManager.InvAction GetAction()
     {
         if (slot.container == null || PController_Alt.me == null) return null;
-        var (sourceCont, sourceIndex, cont) = PController_Alt.me.SelectedOrDraggedSourceInfo;
+        var (sourceContainerId, sourceIndex, cont) = PController_Alt.me.SelectedOrDraggedSourceInfo;
         var itemHere = slot[0];
         if (itemHere == null)
         {
@@ -24,7 +24,7 @@ public class Diegetic_InteractableSlot : NetInteractable
             if (item == null || slot.container.data.DisallowItem(0, item)) return null;
             return new ContainerManager.InvAction()
             {
-                sourceContainerId = sourceCont,
+                sourceContainerId = sourceContainerId,
                 sourceIndex = sourceIndex,
                 sourceItem = item,
                 sourceAmt = 1,
@@ -38,7 +38,7 @@ public class Diegetic_InteractableSlot : NetInteractable
             sourceContainerId = slot.containerId.Value,
             sourceIndex = 0,
             sourceItem = itemHere,
-            destContainerId = sourceCont,
+            destContainerId = sourceContainerId,
             destIndex = sourceIndex,
             destExpectedItem = new Item() { id = ContainerManager.SPECIALDESTID_ANYOPEN },
         };

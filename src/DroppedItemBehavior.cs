@@ -44,9 +44,9 @@ public class DroppedItemBehavior : NetInteractable
             var spawnedObj = def.SpawnLocalNonPhysical();
             holderObj = new GameObject("Dropped Item");
             spawnedObj.transform.parent = holderObj.transform;
-            var columnInfo = def.Get<ItemDataUIRenderInfo>();
-            spawnedObj.transform.localPosition = columnInfo?.offset ?? Vector3.zero;
-            spawnedObj.transform.localEulerAngles = columnInfo?.localRot ?? Vector3.zero;
+            var renderInfo = def.Get<ItemDataUIRenderInfo>();
+            spawnedObj.transform.localPosition = renderInfo?.offset ?? Vector3.zero;
+            spawnedObj.transform.localEulerAngles = renderInfo?.localRot ?? Vector3.zero;
             holderObj.transform.parent = transform;
             if (spawnedObj.TryGetComponent<RenderedItem>(out var ri))
             {

@@ -29,12 +29,12 @@ public class GunnerSeat : Seat
 
         channel = rst.Get<HardpointChannelData>().Channel;
 
-        var gt = new List<RenderedSubTile>();
-        rst.Sub.tiler.TryGetTiles(35, gt); //Id35 is rpg-hardpoint-core
-        foreach (RenderedSubTile tile in gt)
+        var gunTiles = new List<RenderedSubTile>();
+        rst.Sub.tiler.TryGetTiles(35, gunTiles); //Id35 is rpg-hardpoint-core
+        foreach (RenderedSubTile tile in gunTiles)
         {
-            int? tc = tile.Get<HardpointChannelData>()?.Channel;
-            if (tc.HasValue && tc == channel)
+            int? tileChannel = tile.Get<HardpointChannelData>()?.Channel;
+            if (tileChannel.HasValue && tileChannel == channel)
             {
                 gunTile = tile; break;
             }

@@ -11,12 +11,12 @@ public class HealthUI : MonoBehaviour
 
     bool lastShow = true;
 
-    float a;
+    float alpha;
 
 
     private void OnEnable()
     {
-        a = img.color.a;
+        alpha = img.color.a;
     }
 
     private void Update()
@@ -33,8 +33,8 @@ public class HealthUI : MonoBehaviour
         {
             Health health = PController_HealthMgr.me.health;
 
-            float heaPer = health.maxHp.Value > 0 ? (float)health.hp.Value / health.maxHp.Value : 0;
-            img.color = Color.Lerp(colorDead, colorMax, heaPer).WithA(a);
+            float healthFraction = health.maxHp.Value > 0 ? (float)health.hp.Value / health.maxHp.Value : 0;
+            img.color = Color.Lerp(colorDead, colorMax, healthFraction).WithA(alpha);
         }
     }
 }

@@ -22,7 +22,7 @@ public class HotbarUI : MonoBehaviour
     public TMP_Text selectionNameText;
     public bool enableInputs = true;
 
-    ContainerSpawner drag;
+    ContainerSpawner hands;
     ContainerSpawner hotbar;
     ContainerSpawner equipment;
     InvSlotUI handSlot;
@@ -100,29 +100,29 @@ public class HotbarUI : MonoBehaviour
             
         // The hand slot always takes combined index 0, hotbar slots 1 to Count, equipment slots
         // after that.
-        drag = P_PlayerInvController.me?.hands;
+        hands = P_PlayerInvController.me?.hands;
         
-        if (drag != null)
+        if (hands != null)
         {
-            var go = Instantiate(slotPrefab).GetComponent<InvSlotUI>();
-            handsSlot = go;
-            go.gameObject.transform.SetParent(content);
-            handSlot = go;
+            var slot = Instantiate(slotPrefab).GetComponent<InvSlotUI>();
+            handsSlot = slot;
+            slot.gameObject.transform.SetParent(content);
+            handSlot = slot;
         }
         
         for (int i = 0; i < hotbar?.Count; i++)
         {
-            var go = Instantiate(slotPrefab).GetComponent<InvSlotUI>();
-            go.gameObject.transform.SetParent(content);
-            hotbarSlots.Add(go);
+            var slot = Instantiate(slotPrefab).GetComponent<InvSlotUI>();
+            slot.gameObject.transform.SetParent(content);
+            hotbarSlots.Add(slot);
         }
             
         equipment = P_PlayerInvController.me?.equipment;
         for (int i = 0; i < equipment?.Count; i++)
         {
-            var go = Instantiate(slotPrefab).GetComponent<InvSlotUI>();
-            go.gameObject.transform.SetParent(content);
-            equipSlots.Add(go);
+            var slot = Instantiate(slotPrefab).GetComponent<InvSlotUI>();
+            slot.gameObject.transform.SetParent(content);
+            equipSlots.Add(slot);
 
             // A restriction with index -1 applies to every equipment slot; an empty sprite name
             // shows no icon.
@@ -132,8 +132,8 @@ public class HotbarUI : MonoBehaviour
                 if (restriction.spriteName != "")
                     if (restriction.index == i || restriction.index == -1)
                     {
-                        go.restrictionSprite.sprite = Stuff.NamedSprites[restriction.spriteName];
-                        go.restrictionSprite.enabled = true;
+                        slot.restrictionSprite.sprite = Stuff.NamedSprites[restriction.spriteName];
+                        slot.restrictionSprite.enabled = true;
                     }
             }
             
@@ -161,19 +161,19 @@ public class HotbarUI : MonoBehaviour
 
         if (dropZoneShowing)
         {
-            // Despite the name this is not squared: it is the largest axis distance from the mouse
-            // to the rectangle, 0 when inside, so being within 5 pixels counts as hovered.
-            float dropDstSqr = 0;
+            // The largest axis distance from the mouse to the rectangle, 0 when inside, so being
+            // within 5 pixels counts as hovered.
+            float dropDist = 0;
             RectTransform t = dropZone.rectTransform;
             // Scaled by lossyScale because rect.size does not include the canvas scale.
             Vector2 size = Vector2.Scale(t.rect.size, t.lossyScale);
             Rect rect = new Rect((Vector2)t.position - size * t.pivot, size);
             var mPos = MouseFix.pos;
-            dropDstSqr = Mathf.Max(dropDstSqr, rect.xMin - mPos.x);
-            dropDstSqr = Mathf.Max(dropDstSqr, rect.yMin - mPos.y);
-            dropDstSqr = Mathf.Max(dropDstSqr, mPos.x - rect.xMax);
-            dropDstSqr = Mathf.Max(dropDstSqr, mPos.y - rect.yMax);
-            dropHovered = dropDstSqr <= 5;
+            dropDist = Mathf.Max(dropDist, rect.xMin - mPos.x);
+            dropDist = Mathf.Max(dropDist, rect.yMin - mPos.y);
+            dropDist = Mathf.Max(dropDist, mPos.x - rect.xMax);
+            dropDist = Mathf.Max(dropDist, mPos.y - rect.yMax);
+            dropHovered = dropDist <= 5;
         }
         else
         {
@@ -282,9 +282,9 @@ public class HotbarUI : MonoBehaviour
         int xOffset = (Screen.width - width) / 2;
 
         mouseDistance = 1000;
-        if (handSlot != null && drag != null)
+        if (handSlot != null && hands != null)
         {
-            UpdateOneSlot(handSlot, 0, xOffset, drag[0]);
+            UpdateOneSlot(handSlot, 0, xOffset, hands[0]);
             xOffset += 72;
         }
         for (int i = 0; i < hotbarAmt; i++)

@@ -18,7 +18,7 @@ public class MicrowaveDepositInteractor : Interactable
             return null;
 
         // Uses the local player's selected slot, or the item being dragged.
-        var (sourceCont, sourceIndex, cont) = PController_Alt.me.SelectedOrDraggedSourceInfo;
+        var (sourceContainerId, sourceIndex, cont) = PController_Alt.me.SelectedOrDraggedSourceInfo;
         var item = cont?[sourceIndex];
         if((item?.count ?? 0) <= 0)
             return null;
@@ -35,7 +35,7 @@ public class MicrowaveDepositInteractor : Interactable
 
         return new ContainerManager.InvAction(){
             sourceAmt = Mathf.Min(needed, item.count),
-            sourceContainerId = sourceCont,
+            sourceContainerId = sourceContainerId,
             sourceIndex = sourceIndex,
             sourceItem = item,
 

@@ -105,12 +105,12 @@ public class PController_MouthAnimator : PController
             }
             else if (micName != "" && micClip != null && Microphone.IsRecording(micName))
             {
-                var fix = Microphone.GetPosition(micName);
+                var micPos = Microphone.GetPosition(micName);
                 micClip.GetData(clipSamples, 0);
                 var ix = lastFrameIx;
                 // Walks every sample written since the last frame, wrapping at clip length; if the
                 // position hasn't moved, no samples are read.
-                while (ix != fix)
+                while (ix != micPos)
                 {
                     var v = Mathf.Abs(clipSamples[ix]);
                     ambientAccumulator += v;
@@ -119,7 +119,7 @@ public class PController_MouthAnimator : PController
                     recentVolume = (recentVolume * (1f - recentWeight)) + (v * recentWeight);
                     ix = (ix + 1) % clipSamples.Length;
                 }
-                lastFrameIx = fix;
+                lastFrameIx = micPos;
                 if (Time.time - lastAmbientResetTime > ambientResetPeriod)
                 {
                     // Accumulated absolute volume over the period divided by the period, giving a

@@ -101,9 +101,9 @@ public class PController_Ping : PController
                 if (rch.collider.isTrigger && rch.collider.GetComponentInParent<PControllerManager>() == null) continue;
                 shortestHit = rch.distance;
             }
-            var zp = ray.origin + ray.direction * shortestHit;
-            SubBehaviour.idToSub.TryGetValue(SubBehaviour.SubAt(zp), out var sub);
-            proxy.Value.Set(sub, zp);
+            var dotPos = ray.origin + ray.direction * shortestHit;
+            SubBehaviour.idToSub.TryGetValue(SubBehaviour.SubAt(dotPos), out var sub);
+            proxy.Value.Set(sub, dotPos);
         }
 
         // The RPC is sent only when the state changes.

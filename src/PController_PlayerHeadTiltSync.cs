@@ -59,10 +59,10 @@ public class PController_PlayerHeadTiltSync : PController
         {
             // Maps Euler X from 0..360 to -180..180, so looking 10 degrees up reads as -10, not
             // 350.
-            var xa = cameraHeadTransform.eulerAngles.x - (cameraHeadTransform.eulerAngles.x > 180f ? 360 : 0);
+            var pitch = cameraHeadTransform.eulerAngles.x - (cameraHeadTransform.eulerAngles.x > 180f ? 360 : 0);
             // The head tilts by half the camera pitch, and its local yaw cancels the body's so it
             // stays aligned.
-            headTransform.localEulerAngles = new(xa * .5f * (invertXRot ? -1 : 1), -mgr.animator.transform.localEulerAngles.y, 0f);
+            headTransform.localEulerAngles = new(pitch * .5f * (invertXRot ? -1 : 1), -mgr.animator.transform.localEulerAngles.y, 0f);
             if (bodyProxy.Value)
             {
                 bodyProxy.Value.transform.position = mgr.animator.transform.position;

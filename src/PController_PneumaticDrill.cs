@@ -175,16 +175,16 @@ public class PController_PneumaticDrill : PController
 
         var center = new Vector2(Screen.width / 2f, Screen.height / 2f);
         var localPos = (Vector2)MouseFix.pos - center;
-        var xExtent = Screen.height * 0.5f;
+        var yExtent = Screen.height * 0.5f;
         // Horizontal extent is capped at a 16:9 width of the screen height, so wider screens keep
         // a centred aiming area.
-        var yExtent = Mathf.Min(Screen.width, Screen.height * 16 / 9f) * 0.5f;
+        var xExtent = Mathf.Min(Screen.width, Screen.height * 16 / 9f) * 0.5f;
         // Turning starts within the outer 20% band of each extent and reaches full strength at the
         // edge.
         var padding = 0.2f * Mathf.Min(xExtent, yExtent);
         var input = new Vector2(
-            Mathf.Sign(localPos.x) * Mathf.Clamp01((Mathf.Abs(localPos.x) - yExtent + padding) / padding),
-            Mathf.Sign(localPos.y) * Mathf.Clamp01((Mathf.Abs(localPos.y) - xExtent + padding) / padding));
+            Mathf.Sign(localPos.x) * Mathf.Clamp01((Mathf.Abs(localPos.x) - xExtent + padding) / padding),
+            Mathf.Sign(localPos.y) * Mathf.Clamp01((Mathf.Abs(localPos.y) - yExtent + padding) / padding));
         lookController.overrideInput = input * 4000 * Time.deltaTime;
 
         // The hand ray uses half the cursor height lowered by a fifth of the screen, floored at

@@ -85,10 +85,10 @@ public class PController_PosSync : PController
 
             // Re-applying the stored offset each frame carries the player along with the moving
             // vehicle.
-            if (SubBehaviour.idToSub.TryGetValue(ParentSubId, out var subb))
+            if (SubBehaviour.idToSub.TryGetValue(ParentSubId, out var parentSub))
             {
-                transform.position = subb.transform.localToWorldMatrix.MultiplyPoint(ownerLocalPos);
-                transform.rotation = subb.transform.rotation * Quaternion.Euler(ownerLocalRot);
+                transform.position = parentSub.transform.localToWorldMatrix.MultiplyPoint(ownerLocalPos);
+                transform.rotation = parentSub.transform.rotation * Quaternion.Euler(ownerLocalRot);
 
                 // The proxy is disabled while moved so the teleport is not treated as a physics
                 // motion.

@@ -15,10 +15,10 @@ public class ShootableTarget : NetworkBehaviour
     {
         base.OnStartServer();
         GetComponent<Shootable>().onShot += OnShot;
-        var prefab = Instantiate(Stuff.NetworkTransformProxyPrefab);
-        Spawn(prefab);
-        prefab.transform.position = Vector3.zero;
-        proxy.Value = prefab.GetComponent<NetworkTransform>();
+        var proxyObject = Instantiate(Stuff.NetworkTransformProxyPrefab);
+        Spawn(proxyObject);
+        proxyObject.transform.position = Vector3.zero;
+        proxy.Value = proxyObject.GetComponent<NetworkTransform>();
         
     }
 
