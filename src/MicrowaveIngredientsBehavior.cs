@@ -79,7 +79,7 @@ public class MicrowaveIngredientsBehavior : NetworkBehaviour
         {
             // Shows progress only between 27% and 82% of the cook (0.55 span), matching the
             // microwave phase of the animation.
-            int pT100 = Mathf.RoundToInt(Mathf.Clamp01((microwaveBehavior.PrintT - 0.27f) / 0.54999995f) * 100f);
+            int pT100 = Mathf.RoundToInt(Mathf.Clamp01((microwaveBehavior.PrintT - 0.27f) / (0.82f - 0.27f)) * 100f);
 
             // Keeps the name saved before the cook, so the display holds even if the card is not
             // readable.

@@ -215,7 +215,7 @@ public class PControllerManager : NetworkBehaviour
         var pt = recentPosTimes[recentPosIx];
         // With four slots written in rotation, the next index holds the oldest sample, so speed is
         // measured over the last three fixed steps.
-        int oldIx = ((recentPosIx + 1) % 4);
+        int oldIx = ((recentPosIx + 1) % recentPos.Length);
         var oldP = recentPos[oldIx];
         float dist = (oldP - p).magnitude;
         // a large jump between the stored positions is probably a teleport
@@ -257,7 +257,7 @@ public class PControllerManager : NetworkBehaviour
         }
         else
         {
-            recentPosIx = ((recentPosIx + 1) % 4);
+            recentPosIx = ((recentPosIx + 1) % recentPos.Length);
             recentPos[recentPosIx] = tempPos;
             recentPosTimes[recentPosIx] = Time.time;
         }
